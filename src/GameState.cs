@@ -883,16 +883,16 @@ public class GameState
 		return objectivesEarned[(int)saveKey - FirstObjectiveIndex - GetObjectiveOffset(saveKey)];
     }
 	
-    public void SetIsObjectiveEarned(SaveKey saveKey, bool isEarned)
+    public void SetIsObjectiveEarned(SaveKey saveKey, bool earned)
     {
-		if(isEarned && GetIsObjectiveEarned(saveKey) == false)
+		if(earned && GetIsObjectiveEarned(saveKey) == false)
 		{
 			Debug.Log("Objective Earned: " + saveKey);
 			objectivesLastEarned.Add(saveKey);
 		}
 		
-        objectivesEarned[(int)saveKey - FirstObjectiveIndex - GetObjectiveOffset(saveKey)] = isEarned;
-        SetBool(saveKey, isEarned);
+        objectivesEarned[(int)saveKey - FirstObjectiveIndex - GetObjectiveOffset(saveKey)] = earned;
+        SetBool(saveKey, earned);
     }
 	
 	public int GetObjectiveOffset(SaveKey saveKey)

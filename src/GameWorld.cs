@@ -817,9 +817,9 @@ public class GameWorld : MonoBehaviour
 		gameState.CurrentDistance = 0L;
 		Time.timeScale = 1f;
 		
-		foreach( Transform platformTransform in platformTransforms )
+		foreach( Transform oldPlatformTransform in platformTransforms )
 		{
-			DestroyPlatform( platformTransform.gameObject );
+			DestroyPlatform( oldPlatformTransform.gameObject );
 		}
 		platformTransforms.Clear();
 		RemoveAllCoinsMovingToMeter();

@@ -20,7 +20,7 @@ public class ObjectivesPanel : MonoBehaviour
             GameObject objectiveListItem = Instantiate( ItemPrefab ) as GameObject;
             ObjectiveItem item = objectiveListItem.GetComponent< ObjectiveItem>();
             
-            GameState.SaveKey key = (GameState.SaveKey)(GameState.SaveKey.NoviceTired + i);
+            GameState.SaveKey key = (GameState.SaveKey)(GameState.SaveKey.SingleScore0 + i);
             item.TitleText.Text = GameState.Instance.GetObjectiveTitle( key );
             item.DescriptionText.Text = GameState.Instance.GetObjectiveDescription( key );
             

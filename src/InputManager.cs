@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class InputManager : MonoBehaviour
+{
+	public enum SwipeDirection
+	{
+		Left,
+		Right,
+		Up,
+		Down
+	}
+}
