@@ -204,21 +204,35 @@ public static class Program
 		Frames(1);
 	}
 
+	// The screen: the object and everything under it, with texts, colours, sprite sizes and
+	// animation states.
 	static void Show(string name)
 	{
 		GameObject target = Find(name);
 		if (target == null)
 			return;
-		Console.WriteLine("[show] " + name + (target.active ? "" : " (inactive)") + " at " + target.transform.position + " local " + target.transform.localPosition + " scale " + target.transform.localScale);
-		ShowTexts(target.transform, name);
+		Console.WriteLine("[show] " + name + " at " + target.transform.position + " rotation " + target.transform.eulerAngles);
+		ShowNode(target.transform, name);
 	}
 
-	static void ShowTexts(Transform t, string path)
+	static void ShowNode(Transform t, string path)
 	{
+		string line = "[show]   " + path + (t.gameObject.active ? "" : " (inactive)") + " local " + t.localPosition + " scale " + t.localScale;
 		SpriteText text = t.GetComponent<SpriteText>();
 		if (text != null)
-			Console.WriteLine("[show]   " + path + ": " + text.Text);
+			line += " text \"" + text.Text + "\"";
+		Renderer renderer = t.GetComponent<Renderer>();
+		if (renderer != null)
+			line += " colour " + renderer.material.color;
+		Sprite sprite = t.GetComponent<Sprite>();
+		if (sprite != null)
+			line += " pixels " + sprite.PixelSize;
+		Animation animation = t.GetComponent<Animation>();
+		if (animation != null)
+			foreach (AnimationState state in animation)
+				line += " " + state.name + " speed " + state.speed.ToString("0.00", CultureInfo.InvariantCulture) + " at " + state.normalizedTime.ToString("0.00", CultureInfo.InvariantCulture);
+		Console.WriteLine(line);
 		foreach (Transform child in t)
-			ShowTexts(child, path + "/" + child.name);
+			ShowNode(child, path + "/" + child.name);
 	}
 }

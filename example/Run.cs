@@ -20,7 +20,8 @@ public static class Run
 	{
 		Transform origin = Blank.Object("Origin").transform;
 		Adventurer adventurer = Blank.With<Adventurer>("Adventurer");
-		Blank.Object("AdventurerMesh", adventurer.transform);
+		adventurer.gameObject.AddComponent<InputManager>();
+		adventurer.CurrentAdventurerMesh = Blank.Object("AdventurerMesh-0", adventurer.transform).transform;
 
 		CollectibleSpawner spawner = Blank.With<CollectibleSpawner>("CollectibleSpawner");
 		spawner.CoinPrefab = Prefabs.Coin();

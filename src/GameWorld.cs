@@ -573,6 +573,7 @@ public class GameWorld : MonoBehaviour
 	void OnApplicationPause(bool isPaused)
 	{
 		Debug.Log("OnApplicationPause: " + isPaused);
+		SessionStats.Instance.OnApplicationPause(isPaused);
 		if(isPaused)
 		{
 			// Application is paused
@@ -1357,7 +1358,7 @@ public class GameWorld : MonoBehaviour
 	void OnExitInclineStart(Transform pivotTransform)
 	{
 		worldTransform.position = worldTransform.position - pivotTransform.position;
-		Origin.Rotate(InclineAngle, 0f, 0f);
+		Origin.Rotate(InclineAngle, 0f, 0f, Space.World);
 
 		CameraOrigin.rotation = Quaternion.Euler(-40f, 0f, 0f);
 
@@ -1367,7 +1368,7 @@ public class GameWorld : MonoBehaviour
 	void OnEnterInclineEnd(Transform pivotTransform)
 	{
 		worldTransform.position = worldTransform.position - pivotTransform.position;
-		Origin.Rotate(38.72f, 0f, 0f);
+		Origin.Rotate(38.72f, 0f, 0f, Space.World);
 		
 		CameraOrigin.rotation = Quaternion.Euler(20.0f, 0f, 0f);
 		
@@ -1395,7 +1396,7 @@ public class GameWorld : MonoBehaviour
 		isInBaseJump = true;
 
 		worldTransform.position = worldTransform.position - pivotTransform.position;
-		Origin.Rotate(-90f, 0f, 0f);
+		Origin.Rotate(-90f, 0f, 0f, Space.World);
 		
 		CameraOrigin.rotation = Quaternion.Euler(-60f, 0f, 0f);
 		
@@ -1408,7 +1409,7 @@ public class GameWorld : MonoBehaviour
 		// then the rotate step, so the change is hidden.
 		enterBaseJumpEndCameraRotateTweenConfig.onComplete(thisTween => {
 			worldTransform.position = worldTransform.position - pivotTransform.position;
-			Origin.Rotate(90f, 0f, 0f);
+			Origin.Rotate(90f, 0f, 0f, Space.World);
 			
 			GeneratePlatformsAtEnvironmentChange();
 			

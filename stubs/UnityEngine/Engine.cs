@@ -107,8 +107,9 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message);
-			Console.WriteLine(exception.StackTrace);
+			string trace = exception.StackTrace ?? string.Empty;
+			int end = trace.IndexOf('\n');
+			Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + " " + (end > 0 ? trace.Substring(0, end) : trace).Trim());
 		}
 	}
 
@@ -279,7 +280,7 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class Animation : Behaviour
+	public sealed class Animation : Behaviour, System.Collections.IEnumerable
 	{
 		// Each clip is a blank one second long, made the first time it is asked for.
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
@@ -301,6 +302,11 @@ namespace UnityEngine
 
 		public bool isPlaying { get { return playing != null; } }
 		public bool IsPlaying(string name) { return playing == name; }
+
+		public System.Collections.IEnumerator GetEnumerator()
+		{
+			return new List<AnimationState>(states.Values).GetEnumerator();
+		}
 
 		public bool Play()
 		{

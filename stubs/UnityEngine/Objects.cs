@@ -86,6 +86,12 @@ namespace UnityEngine
 		}
 	}
 
+	public enum Space
+	{
+		World,
+		Self
+	}
+
 	public enum SendMessageOptions
 	{
 		RequireReceiver,
@@ -582,6 +588,14 @@ namespace UnityEngine
 		public void Rotate(float x, float y, float z)
 		{
 			Rotate(new Vector3(x, y, z));
+		}
+
+		public void Rotate(float x, float y, float z, Space relativeTo)
+		{
+			if (relativeTo == Space.Self)
+				Rotate(new Vector3(x, y, z));
+			else
+				rotation = Quaternion.Euler(x, y, z) * rotation;
 		}
 
 		public void Translate(Vector3 translation)
