@@ -42,6 +42,8 @@ public static class Layout
 		RotateTransform fan = Blank.Object("Fan", ambient).AddComponent<RotateTransform>();
 		fan.axis = RotateTransform.RotationAxis.Y;
 		fan.Speed = 90f;
+		// The menus freeze time, so the ornament turns in real time.
+		fan.useRealTime = true;
 		StampedeObject("MenuStampede").transform.parent = ambient;
 		SwampStampede gators = Blank.Object("SwampGators", ambient).AddComponent<SwampStampede>();
 		gators.GatorAnimations = new Animation[3];

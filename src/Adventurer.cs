@@ -66,6 +66,8 @@ public class Adventurer : MonoBehaviour
 	private const float LateralSpeed = 6f;
 	private const float TrackHalfWidth = 1.6f;
 	private const float DividerHalfWidth = 0.5f;
+	// Half the width of a corner, the widest piece.
+	private const float TurnPieceHalfWidth = 4.5f;
 	private const float JumpTime = 0.7f;
 	private const float JumpHeight = 2f;
 	private const float SlideTime = 0.8f;
@@ -268,6 +270,11 @@ public class Adventurer : MonoBehaviour
 	void UpdatePiece()
 	{
 		PlatformPiece piece = GameWorld.Instance.GetNearestPlatformToPlayer();
+		// GameWorld looks along z only; a piece on a side branch far beside him is not under him.
+		if( piece != null && !IsBeside(piece) )
+		{
+			piece = null;
+		}
 		if( piece != currentPiece )
 		{
 			if( currentPiece != null )
@@ -307,6 +314,13 @@ public class Adventurer : MonoBehaviour
 			judgedPiece = piece;
 			Judge(piece);
 		}
+	}
+	
+	static bool IsBeside(PlatformPiece piece)
+	{
+		float entryX = piece.ConnectionTransforms[0].position.x;
+		float exitX = piece.ConnectionTransforms[1].position.x;
+		return Mathf.Min(entryX, exitX) - TurnPieceHalfWidth <= 0f && Mathf.Max(entryX, exitX) + TurnPieceHalfWidth >= 0f;
 	}
 	
 	static bool IsTurnPiece(PlatformPiece piece)
@@ -712,6 +726,12 @@ public class Adventurer : MonoBehaviour
 	public void BeginParaglide(bool isSuper)
 	{
 		GameState state = GameState.Instance;
+		if( (isSuper ? state.SuperHeadStartCount : state.HeadStartCount) <= 0 )
+		{
+			Debug.Log(isSuper ? "No super paraglider left" : "No paraglider left");
+			return;
+		}
+		// Only from a plain run, not in the air or on another boost.
 		if( movementState != MovementState.Running || isBoostActive )
 		{
 			return;
@@ -719,22 +739,12 @@ public class Adventurer : MonoBehaviour
 		
 		if( isSuper )
 		{
-			if( state.SuperHeadStartCount <= 0 )
-			{
-				Debug.Log("No super paraglider left");
-				return;
-			}
 			state.SuperHeadStartCount--;
 			ReportProgress(GameState.SaveKey.SuperHeadStart, 1, 1);
 			SessionStats.Instance.UsedSuperParaglider = true;
 		}
 		else
 		{
-			if( state.HeadStartCount <= 0 )
-			{
-				Debug.Log("No paraglider left");
-				return;
-			}
 			state.HeadStartCount--;
 			ReportProgress(GameState.SaveKey.HeadStart, 1, 1);
 			SessionStats.Instance.UsedNormalParaglider = true;

@@ -85,7 +85,8 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+			// Adding zero turns -0 into 0, so a value at zero prints the same either way.
+			return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", Math.Round(x, 2) + 0.0, Math.Round(y, 2) + 0.0, Math.Round(z, 2) + 0.0);
 		}
 	}
 
