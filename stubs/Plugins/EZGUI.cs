@@ -28,7 +28,11 @@ public class Sprite : MonoBehaviour
 		Camera cam = renderCamera != null ? renderCamera : Camera.main;
 		float unitsHigh = cam != null ? cam.orthographicSize * 2f : 10f;
 		worldUnitsPerScreenPixel = unitsHigh / Screen.height;
-		pixelSize = new Vector2(width / worldUnitsPerScreenPixel, height / worldUnitsPerScreenPixel);
+		// Pixel dimensions set before Start keep their size; otherwise they follow the world size.
+		if (pixelSize.x > 0f || pixelSize.y > 0f)
+			PixelSize = pixelSize;
+		else
+			pixelSize = new Vector2(width / worldUnitsPerScreenPixel, height / worldUnitsPerScreenPixel);
 	}
 
 	public Vector2 PixelSize

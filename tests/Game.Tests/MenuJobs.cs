@@ -10,11 +10,12 @@ using Key = GameState.SaveKey;
 /// <summary>The menu jobs, each run through the host as a player would.</summary>
 public class MenuJobs
 {
-	// A loopback server for the version check: answers every request with this text.
-	sealed class VersionServer : IDisposable
+	// A loopback web server: answers every request with this text and records the paths asked.
+	public sealed class VersionServer : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
 		public readonly string Url;
+		public readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
 		public VersionServer(string answer)
 		{
@@ -32,6 +33,7 @@ public class MenuJobs
 					while (true)
 					{
 						HttpListenerContext context = listener.GetContext();
+						Requests.Enqueue(context.Request.Url.PathAndQuery);
 						byte[] body = Encoding.UTF8.GetBytes(answer);
 						context.Response.OutputStream.Write(body, 0, body.Length);
 						context.Response.Close();
