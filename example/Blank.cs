@@ -38,7 +38,8 @@ public static class Blank
 	/// <summary>
 	/// Fills every unassigned public field the game's class declares: objects, transforms and
 	/// components become children named after the field, clips, materials and textures blank
-	/// assets. Arrays get the length given for their field name, else one.
+	/// assets. Arrays get the length given for their field name, else one; a field given 0 is left
+	/// empty.
 	/// </summary>
 	public static T Fill<T>(T component, params object[] lengths) where T : Component
 	{
@@ -66,7 +67,7 @@ public static class Blank
 					array.SetValue(Make(type.GetElementType(), field.Name + i, parent), i);
 				field.SetValue(component, array);
 			}
-			else if (field.GetValue(component) == null)
+			else if (field.GetValue(component) == null && !(sizes.ContainsKey(field.Name) && sizes[field.Name] == 0))
 			{
 				object made = Make(type, field.Name, parent);
 				if (made != null)

@@ -358,9 +358,9 @@ public class MoreCoinsPanel : MonoBehaviour
         //First remove the FreeCoins scroll items from List
         List<GameObject> itemsToKeepList = new List<GameObject>();
         
-        for ( int i = 0 ; i < ScrollList.sceneItems.Length; ++i)
+        for ( int i = 0 ; i < ScrollList.Count; ++i)
         {   
-            MoreCoinsItem item = ScrollList.sceneItems[i].GetComponent<MoreCoinsItem>();
+            MoreCoinsItem item = ScrollList.GetItem(i).gameObject.GetComponent<MoreCoinsItem>();
             
             if (item)
             {
@@ -371,7 +371,7 @@ public class MoreCoinsPanel : MonoBehaviour
                         continue;
                     } 
             }
-            itemsToKeepList.Add(ScrollList.sceneItems[i]);
+            itemsToKeepList.Add(ScrollList.GetItem(i).gameObject);
         }
         
         ScrollList.ClearList( false );

@@ -207,7 +207,21 @@ public class UIScrollList : MonoBehaviour
 	{
 		Items.Insert(Mathf.Clamp(position, 0, Items.Count), item);
 		item.transform.parent = transform;
+		if (gameObject.active)
+			item.gameObject.SetActiveRecursively(true);
 		Renumber();
+	}
+
+	// An item taken out without being destroyed is hidden and leaves the list's hierarchy.
+	static void Release(IUIListObject item, bool destroy)
+	{
+		if (destroy)
+		{
+			Object.Destroy(item.gameObject);
+			return;
+		}
+		item.gameObject.SetActiveRecursively(false);
+		item.transform.parent = null;
 	}
 
 	public IUIListObject GetItem(int index)
@@ -220,15 +234,13 @@ public class UIScrollList : MonoBehaviour
 		IUIListObject item = Items[index];
 		items.RemoveAt(index);
 		Renumber();
-		if (destroy)
-			Object.Destroy(item.gameObject);
+		Release(item, destroy);
 	}
 
 	public void ClearList(bool destroy)
 	{
 		foreach (IUIListObject item in Items.ToArray())
-			if (destroy)
-				Object.Destroy(item.gameObject);
+			Release(item, destroy);
 		items.Clear();
 	}
 

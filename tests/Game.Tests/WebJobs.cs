@@ -50,8 +50,9 @@ public class WebJobs
 			Assert.Contains("\"score\":4200", json);
 			Assert.Contains("\"coins\":3100", json);
 			Assert.Contains("\"level\":3", json);
-			Assert.Contains("{\"purchase_id\":0,\"quantity\":2}", json);
-			Assert.Contains("{\"achievement_id\":0,\"achieved\":\"1\"}", json);
+			// The entries are hash tables, so their keys come in either order.
+			Assert.Matches("\\{\"purchase_id\":0,\"quantity\":2\\}|\\{\"quantity\":2,\"purchase_id\":0\\}", json);
+			Assert.Matches("\\{\"achievement_id\":0,\"achieved\":\"1\"\\}|\\{\"achieved\":\"1\",\"achievement_id\":0\\}", json);
 		}
 	}
 }
