@@ -799,27 +799,24 @@ public class Adventurer : MonoBehaviour
 	
 	public void BeginCrash()
 	{
-		if( !IsCollecting )
-		{
-			return;
-		}
-		movementState = MovementState.Crashing;
-		deathPiece = currentPiece ?? lastPiece;
-		Debug.Log("Runner crashed on " + (deathPiece != null ? deathPiece.name : "the track") + " at x " + transform.localPosition.x.ToString("0.00"));
-		Raise(beginCrash);
-		Invoke("Die", DeathDelay);
+		BeginDying(MovementState.Crashing, beginCrash, "crashed on ");
 	}
 	
 	public void BeginFall()
+	{
+		BeginDying(MovementState.Falling, beginFall, "fell from ");
+	}
+	
+	void BeginDying(MovementState state, AdventurerEventHandler handler, string what)
 	{
 		if( !IsCollecting )
 		{
 			return;
 		}
-		movementState = MovementState.Falling;
+		movementState = state;
 		deathPiece = currentPiece ?? lastPiece;
-		Debug.Log("Runner fell from " + (deathPiece != null ? deathPiece.name : "the track") + " at x " + transform.localPosition.x.ToString("0.00"));
-		Raise(beginFall);
+		Debug.Log("Runner " + what + (deathPiece != null ? deathPiece.name : "the track") + " at x " + transform.localPosition.x.ToString("0.00"));
+		Raise(handler);
 		Invoke("Die", DeathDelay);
 	}
 	

@@ -66,7 +66,7 @@ public class RunJobs
 	[Fact]
 	public void Job03_ARunGoesThroughStagesAndEnvironmentsWithCoinsPowerUpsAndMarkers()
 	{
-		string prefs = Host.Prefs(Key.IsTutorialActive, false, Key.MegaCoinLevel, 1, Key.CoinMagnetLevel, 1, Key.BoostLevel, 1,
+		string prefs = Host.Prefs(Key.IsTutorialActive, false, Key.MegaCoinLevel, 1, Key.CoinMagnetLevel, 1, Key.BoostLevel, 1, Key.CoinValueLevel, 5,
 			Key.CurrentGear0, (int)StoreItem.Gear.TreasureMap, Key.LongestRun, 300L, Key.Character1, true);
 		using (Host host = StartRun(prefs))
 		{
@@ -91,6 +91,9 @@ public class RunJobs
 			Assert.Contains("Treasure to the", run);
 			Assert.Matches("Mega coin: 25 coins|Coin magnet on|Boosting for 240 m", run);
 			Assert.Contains("Golden grub!", run);
+			// Coin Value 5 doubles the coins past 1,000 m.
+			Assert.Contains("Coins are now worth 2", run);
+			Assert.Matches("CurrentCoinsText.*text \"[1-9]", host.Run("show GameplayPanel"));
 		}
 	}
 
@@ -106,6 +109,10 @@ public class RunJobs
 			Assert.True(metres > 50, panel);
 			// Each metre scores level + 10 = 11 at level 1, rounded down at every fixed step.
 			Assert.InRange(score, 9 * metres, 11 * (metres + 1));
+			// Tilting moves the runner sideways and the camera follows him.
+			string tilted = host.Run("tilt 1", "frames 20", "show Adventurer", "show CameraOrigin", "tilt 0");
+			Assert.Contains("Adventurer at (1.60, 0.00, 0.00)", tilted);
+			Assert.Contains("CameraOrigin at (1.60, ", tilted);
 			string run = Play(host, 12000, null, "Tutorial: Tilt to collect coins!");
 			int turn = run.IndexOf("Tutorial: Swipe up to jump!");
 			int slide = run.IndexOf("Tutorial: Swipe down to slide!");
@@ -143,6 +150,30 @@ public class RunJobs
 		Assert.Contains((int)Key.ResurrectCount + "\tint\t0", saved);
 		Assert.Contains((int)Key.SpiritOfAdventureCount + "\tint\t0", saved);
 		Assert.Contains((int)Key.Resurrect + "\tbool\tTrue", saved);
+	}
+
+	[Fact]
+	public void Job04_TheSuperChopperWaitsLongerAndTheFlareCallsOneByItself()
+	{
+		string prefs = Host.Prefs(Key.IsTutorialActive, false, Key.SuperChopperCount, 8, Key.CurrentGear0, (int)StoreItem.Gear.Flare);
+		bool flare = false, lateRescue = false;
+		using (Host host = StartRun(prefs))
+		{
+			for (int death = 0; death < 8 && !(flare && lateRescue); death++)
+			{
+				Match rescue = host.FramesUntil("Super chopper is waiting|The flare called the rescue chopper");
+				Assert.NotNull(rescue);
+				if (rescue.Value.StartsWith("The flare"))
+				{
+					flare = true;
+					continue;
+				}
+				// Three seconds: past a plain chopper's two, within the super chopper's four.
+				lateRescue |= host.Run("frames 180", "doubletap").Contains("The chopper rescued the runner");
+			}
+		}
+		Assert.True(flare);
+		Assert.True(lateRescue);
 	}
 
 	[Fact]
