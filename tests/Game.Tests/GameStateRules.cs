@@ -12,7 +12,7 @@ public class GameStateRules
 {
 	static GameStateRules()
 	{
-		PreviewLabs.PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "gamestate-rules-" + Guid.NewGuid().ToString("N") + ".txt");
+		PreviewLabs.PlayerPrefs.FilePath = Host.NewPrefsFile();
 	}
 
 	static GameState State { get { return GameState.Instance; } }

@@ -49,10 +49,20 @@ public sealed class Host : IDisposable
 		return NewPrefsFile(file.ToString());
 	}
 
+	static readonly List<string> madeFiles = new List<string>();
+
+	static Host()
+	{
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => madeFiles.ForEach(File.Delete);
+	}
+
+	/// <summary>A save file of its own, removed when the tests end.</summary>
 	public static string NewPrefsFile(string contents = "")
 	{
 		string file = Path.Combine(Path.GetTempPath(), "host-prefs-" + Guid.NewGuid().ToString("N") + ".txt");
 		File.WriteAllText(file, contents);
+		lock (madeFiles)
+			madeFiles.Add(file);
 		return file;
 	}
 
