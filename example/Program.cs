@@ -135,7 +135,8 @@ public static class Program
 			PlayerLoop.Broadcast("OnApplicationQuit", null);
 			return false;
 		case "show":
-			Show(words[1]);
+			// Names may have spaces ("Music Player", "Main Camera").
+			Show(string.Join(" ", words, 1, words.Length - 1));
 			break;
 		default:
 			Console.WriteLine("[host] " + Usage);
@@ -204,8 +205,8 @@ public static class Program
 		Frames(1);
 	}
 
-	// The screen: the object and everything under it, with texts, colours, sprite sizes and
-	// animation states.
+	// The screen and the speakers: the object and everything under it, with texts, colours,
+	// sprite sizes, sounds and animation states.
 	static void Show(string name)
 	{
 		GameObject target = Find(name);
@@ -227,6 +228,8 @@ public static class Program
 		Sprite sprite = t.GetComponent<Sprite>();
 		if (sprite != null)
 			line += " pixels " + sprite.PixelSize;
+		foreach (AudioSource source in t.GetComponents<AudioSource>())
+			line += " audio " + (source.clip != null ? source.clip.name : "-") + " volume " + source.volume.ToString("0.00", CultureInfo.InvariantCulture) + (source.isPlaying ? " playing" : "");
 		Animation animation = t.GetComponent<Animation>();
 		if (animation != null)
 			foreach (AnimationState state in animation)

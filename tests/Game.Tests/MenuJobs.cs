@@ -54,11 +54,13 @@ public class MenuJobs
 	[Fact]
 	public void Job01_StartPlaysTheIntroAsksForARatingChecksTheVersionAndRewardsAnAbsence()
 	{
-		string prefs = Host.Prefs(Key.AppStarts, 9, Key.LaunchCount, 2, Key.LastTimeExited, DateTime.Now.AddHours(-50).ToString());
+		string prefs = Host.Prefs(Key.AppStarts, 9, Key.LaunchCount, 2, Key.LastTimeExited, DateTime.Now.AddHours(-50).ToString(), Key.MusicVolume, 0.5f);
 		using (VersionServer server = new VersionServer("1.3.0"))
 		using (Host host = new Host(prefs, "WWW_HOST=" + server.Url))
 		{
 			Assert.Contains("[RateOurApp] prompt for Survival Run", host.Output.ToString());
+			Assert.Contains("audio Set1 volume 0.50", host.Run("show Music Player"));
+			Assert.Contains("audio MenuLoop volume 0.25 playing", host.Run("show AudioListener"));
 			Assert.Contains("InGameNotification/headerText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"Your Version of Survival Run is Out of Date\"", host.Run("show InGameNotification"));
 			Assert.Contains("Logo local (0.00, 10.00, 0.00)", host.Run("show Logo"));
 			Assert.Contains("Logo local (0.00, 3.00, 0.00)", host.Run("frames 60", "show Logo"));
@@ -171,6 +173,13 @@ public class MenuJobs
 			Assert.Contains("twitterButtonSet local (1000.00, 1000.00, 1000.00)", note);
 			Assert.Contains("InGameNotification local (1000.00, 1000.00, 1000.00)", host.Run("send InGameNotification DismissNotification", "show InGameNotification"));
 			Assert.Contains("[Twitter] tweet sheet: I just scored 0 points", host.Run("send InGameNotification OnTweetPressed"));
+		}
+		using (Host host = new Host(Host.Prefs(Key.Coins, 100000L)))
+		{
+			host.Run("bringin StorePanel", "tap Flare", "tap Kayak", "tap GPS");
+			Assert.Contains("text \"Gear Extravaganza!\"", host.Run("show headerText"));
+			host.Run("tap Character1", "tap Character0", "tap Character1");
+			Assert.Contains("text \"Looking Good!\"", host.Run("show headerText"));
 		}
 	}
 

@@ -86,6 +86,7 @@ public class RunJobs
 			Assert.Contains("Runner slid under", run);
 			Assert.Contains("Runner on StageChange-Forest", run);
 			Assert.Contains("Runner on RiverStart-", run);
+			Assert.Contains("Runner on InclineStart-", run);
 			Assert.Contains("Runner is parachuting", run);
 			Assert.Matches("Runner on \\w+-(Sahara|Jungle|Patagonia|Swamp)", run);
 			Assert.Contains("Treasure to the", run);
@@ -207,6 +208,10 @@ public class RunJobs
 			Assert.Contains("frames 60, time 2.0", host.Run("frames 60"));
 			host.Run("send GameplayPanel OnPausePressed", "send PausePanel OnMainMenuPressed");
 			Assert.Contains("[Panel] LevelSelectPanel", host.Run("send PausePanel OnQuitConfirmed"));
+			Assert.Contains("Main Camera (inactive)", host.Run("show Main Camera"));
+			host.Run("send LevelSelectPanel OnPlayPressed", "frames 30", "bringin QuitPanel");
+			Assert.Contains("frames 30, time", host.Run("send QuitPanel OnResumePressed", "frames 30"));
+			Assert.Contains("Main Camera (inactive)", host.Run("send QuitPanel OnGameplayExited", "show Main Camera"));
 		}
 	}
 
@@ -214,7 +219,7 @@ public class RunJobs
 	public void Job06_GameOverRecapsTheRunRaisesTheLevelAndLeadsOn()
 	{
 		string prefs = Host.Prefs(Key.IsTutorialActive, false, Key.DistanceInCurrentLevel, 500L, Key.HighestScore, 100L, Key.SingleScore0, true);
-		using (Host host = StartRun(prefs))
+		using (Host host = StartRun(prefs, "TWITTER=true"))
 		{
 			string run = Play(host, 3000, piece => piece.StartsWith("Corner") || piece == "Intersection" ? "" : null);
 			Assert.Contains("[Panel] GameOverPanel", run);
@@ -222,7 +227,12 @@ public class RunJobs
 			Assert.Matches("CurrentDistanceText.*text \"[1-9][0-9]+ m\"", recap);
 			// 500 m banked and the run's metres pass the 501 m of level 1.
 			Assert.Contains("LevelText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"2\"", recap);
-			Assert.Contains("[Panel] MoreCoinsPanel", host.Run("send GameOverPanel OnFreeCoinsPressed"));
+			// A new high score with Twitter at hand brings the tweet note and its buttons.
+			Assert.Contains("text \"New High Score!\"", host.Run("show headerText"));
+			Assert.Contains("twitterButtonSet local (0.00, 0.00, 0.00)", host.Run("show twitterButtonSet"));
+			Assert.Contains("[Panel] StorePanel", host.Run("send GameOverPanel OnStorePressed"));
+			Assert.Contains("[Panel] MoreCoinsPanel", host.Run("bringin GameOverPanel", "send GameOverPanel OnFreeCoinsPressed"));
+			Assert.Contains("[Panel] LevelSelectPanel", host.Run("bringin GameOverPanel", "send GameOverPanel OnBackPressed"));
 		}
 		string saved = File.ReadAllText(prefs);
 		Assert.Contains((int)Key.CurrentLevel + "\tint\t2", saved);

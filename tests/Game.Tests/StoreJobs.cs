@@ -44,6 +44,9 @@ public class StoreJobs
 		}
 		string saved = File.ReadAllText(prefs);
 		Assert.Contains((int)Key.GearFlare + "\tbool\tTrue", saved);
+
+		using (Host nook = new Host(Host.Prefs(Key.Coins, 5000L), "UNITY_PLATFORM=Android", "ANDROID_MODEL=BNTV250"))
+			Assert.Contains("[Wallpaper] saved SR-wallpaper-nook-beware", nook.Run("bringin StorePanel", "tap Wallpaper0", "frames 2"));
 	}
 
 	[Fact]
