@@ -125,11 +125,6 @@ public class UIActionBtn : MonoBehaviour, IUIObject, IEZDragDrop
 		inputDelegates += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegates -= del;
-	}
-
 	/// <summary>A touch on the control: every input delegate hears it.</summary>
 	public void OnInput(ref POINTER_INFO ptr)
 	{
@@ -281,8 +276,6 @@ public class UIPanelManager : MonoBehaviour
 	public string initialPanel = "MainMenuPanel";
 	[System.NonSerialized] GameObject current;
 	[System.NonSerialized] bool arranged;
-
-	public GameObject CurrentPanel { get { return current; } }
 
 	void Awake()
 	{

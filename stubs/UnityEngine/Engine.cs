@@ -50,7 +50,6 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; }
-		public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor; } }
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
 		{
@@ -84,8 +83,6 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; }
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get { return PlayerLoop.FixedStep; } }
-		public static int frameCount { get { return PlayerLoop.FrameCount; } }
 	}
 
 	public static class Debug
@@ -179,8 +176,6 @@ namespace UnityEngine
 		public bool orthographic = true;
 		public Color backgroundColor;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
-		public float depth;
-		public int cullingMask = -1;
 
 		/// <summary>The enabled camera on an active object tagged MainCamera.</summary>
 		public static Camera main
@@ -235,9 +230,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public bool ignoreListenerVolume;
 		public float minDistance = 1f;
@@ -247,7 +240,6 @@ namespace UnityEngine
 
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
 
 		public void PlayOneShot(AudioClip oneShot) { PlayOneShot(oneShot, 1f); }
 		public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
@@ -265,7 +257,6 @@ namespace UnityEngine
 		public float time;
 		public float length = 1f;
 		public bool enabled;
-		public float weight;
 
 		public float normalizedTime
 		{
@@ -320,11 +311,6 @@ namespace UnityEngine
 			state.time = 0f;
 			playing = name;
 			return true;
-		}
-
-		public void CrossFade(string name)
-		{
-			Play(name);
 		}
 
 		public void Stop()
@@ -419,11 +405,6 @@ namespace UnityEngine
 			set { materialValue = value; }
 		}
 
-		public Material sharedMaterial
-		{
-			get { return material; }
-			set { material = value; }
-		}
 	}
 
 	public class MeshRenderer : Renderer
@@ -438,12 +419,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-
-		public Mesh mesh
-		{
-			get { return sharedMesh; }
-			set { sharedMesh = value; }
-		}
 	}
 
 	public static class RenderSettings
@@ -472,7 +447,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 	}
 
 	public class BoxCollider : Collider

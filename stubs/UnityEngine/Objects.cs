@@ -54,15 +54,6 @@ namespace UnityEngine
 			return original;
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object copy = Instantiate(original);
-			GameObject go = copy as GameObject ?? (copy as Component).gameObject;
-			go.transform.position = position;
-			go.transform.rotation = rotation;
-			return copy;
-		}
-
 		public static void Destroy(Object obj)
 		{
 			if (IsNull(obj))
@@ -79,10 +70,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj, float delay)
 		{
 			PlayerLoop.Schedule(delay, () => Destroy(obj));
-		}
-
-		public static void DontDestroyOnLoad(Object target)
-		{
 		}
 	}
 
@@ -209,14 +196,6 @@ namespace UnityEngine
 			return GetComponent(typeof(T)) as T;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (!c.destroyed && c.GetType().Name == type)
-					return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>() where T : class
 		{
 			List<T> found = new List<T>();
@@ -264,7 +243,6 @@ namespace UnityEngine
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
 		public void SendMessage(string methodName)
 		{
@@ -322,15 +300,6 @@ namespace UnityEngine
 		{
 			return FindWithTag(tag);
 		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in PlayerLoop.AllObjects())
-				if (go.active && !go.isAsset && go.tag == tag)
-					found.Add(go);
-			return found.ToArray();
-		}
 	}
 
 	public class Component : Object
@@ -356,7 +325,6 @@ namespace UnityEngine
 		public Camera camera { get { return gameObjectRef.camera; } }
 		public Collider collider { get { return gameObjectRef.collider; } }
 		public Animation animation { get { return gameObjectRef.animation; } }
-		public AudioSource audio { get { return gameObjectRef.audio; } }
 
 		public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
 		public T GetComponent<T>() where T : class { return gameObjectRef.GetComponent<T>(); }
@@ -430,11 +398,6 @@ namespace UnityEngine
 			PlayerLoop.CancelInvokes(this, methodName);
 		}
 
-		public bool IsInvoking(string methodName)
-		{
-			return PlayerLoop.IsInvoking(this, methodName);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return PlayerLoop.StartCoroutine(this, routine);
@@ -457,15 +420,6 @@ namespace UnityEngine
 			return PlayerLoop.StartCoroutine(this, routine);
 		}
 
-		public void StopAllCoroutines()
-		{
-			PlayerLoop.StopCoroutines(this);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 
 	public sealed class Transform : Component, IEnumerable
@@ -531,17 +485,6 @@ namespace UnityEngine
 				value.children.Add(this);
 		}
 
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.parentValue != null)
-					t = t.parentValue;
-				return t;
-			}
-		}
-
 		public Matrix4x4 localToWorldMatrix
 		{
 			get
@@ -576,10 +519,6 @@ namespace UnityEngine
 			get { return parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue); }
 		}
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-
 		public void Rotate(Vector3 eulerAngles)
 		{
 			localRotationValue = localRotationValue * Quaternion.Euler(eulerAngles);
@@ -597,15 +536,6 @@ namespace UnityEngine
 			else
 				rotation = Quaternion.Euler(x, y, z) * rotation;
 		}
-
-		public void Translate(Vector3 translation)
-		{
-			position = position + rotation * translation;
-		}
-
-		public Vector3 TransformPoint(Vector3 point) { return localToWorldMatrix.MultiplyPoint3x4(point); }
-		public Vector3 InverseTransformPoint(Vector3 point) { return worldToLocalMatrix.MultiplyPoint3x4(point); }
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
 		public int childCount { get { return children.Count; } }
 		public int GetChildCount() { return children.Count; }
@@ -631,20 +561,6 @@ namespace UnityEngine
 		}
 
 		public Transform FindChild(string name) { return Find(name); }
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in children.ToArray())
-				child.parent = null;
-		}
-
-		public bool IsChildOf(Transform other)
-		{
-			for (Transform t = this; t != null; t = t.parentValue)
-				if (t == other)
-					return true;
-			return false;
-		}
 
 		public IEnumerator GetEnumerator()
 		{

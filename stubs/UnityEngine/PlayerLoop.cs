@@ -33,7 +33,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	public static class PlayerLoop
@@ -473,11 +472,6 @@ namespace UnityEngine
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
 		{
 			invocations.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return invocations.Exists(i => i.owner == (object)owner && i.method == method);
 		}
 
 		static void RunInvocations()
