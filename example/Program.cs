@@ -61,6 +61,12 @@ public static class Program
 			Console.WriteLine("[host] " + Usage);
 			return true;
 		}
+		catch (Exception e)
+		{
+			// As in Unity, a script's exception is printed and the game goes on.
+			Debug.LogException(e);
+			return true;
+		}
 	}
 
 	static bool Run(string[] words)
@@ -111,8 +117,9 @@ public static class Program
 			Console.WriteLine("[host] pointer " + words[1] + " " + words[2]);
 			break;
 		case "icade":
-			Console.WriteLine("[host] icade " + words[1]);
-			F84iCadeManager.RaiseButtonDown((F84iCadeManager.iCadeState)Enum.Parse(typeof(F84iCadeManager.iCadeState), words[1], true));
+			F84iCadeManager.iCadeState state = (F84iCadeManager.iCadeState)Enum.Parse(typeof(F84iCadeManager.iCadeState), words[1], true);
+			Console.WriteLine("[host] icade " + state);
+			F84iCadeManager.RaiseButtonDown(state);
 			break;
 		case "rate":
 			if (words[1] != "yes" && words[1] != "no" && words[1] != "later")

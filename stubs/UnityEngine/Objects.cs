@@ -66,11 +66,6 @@ namespace UnityEngine
 			else
 				obj.destroyed = true;
 		}
-
-		public static void Destroy(Object obj, float delay)
-		{
-			PlayerLoop.Schedule(delay, () => Destroy(obj));
-		}
 	}
 
 	public enum Space

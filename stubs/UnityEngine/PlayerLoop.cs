@@ -41,7 +41,6 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public string method;
-			public Action action;
 			public float at;
 		}
 
@@ -464,11 +463,6 @@ namespace UnityEngine
 			invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay });
 		}
 
-		internal static void Schedule(float delay, Action action)
-		{
-			invocations.Add(new Invocation { action = action, at = Time.time + delay });
-		}
-
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
 		{
 			invocations.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
@@ -481,9 +475,7 @@ namespace UnityEngine
 				if (Time.time < i.at || !invocations.Contains(i))
 					continue;
 				invocations.Remove(i);
-				if (i.action != null)
-					i.action();
-				else if (!i.owner.destroyed)
+				if (!i.owner.destroyed)
 					SendIfPresent(i.owner, i.method);
 			}
 		}
