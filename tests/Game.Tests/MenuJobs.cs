@@ -73,8 +73,20 @@ public class MenuJobs
 		Assert.Contains((int)Key.TargetLaunchCountForRate + "\tint\t5", saved);
 		Assert.Contains((int)Key.LastTimeExited + "\tstring\t" + DateTime.Now.ToString().Substring(0, 6), saved);
 
+		string current = Host.Prefs(Key.AppStarts, 19);
 		using (VersionServer server = new VersionServer("1.2.0"))
-		using (Host host = new Host(Host.Prefs(Key.AppStarts, 19), "WWW_HOST=" + server.Url))
+		using (Host host = new Host(current, "WWW_HOST=" + server.Url))
+		{
+			Assert.Contains("InGameNotification local (1000.00, 1000.00, 1000.00)", host.Run("show InGameNotification"));
+			Assert.Contains("[OpenURL] itms-apps://", host.Run("rate yes"));
+		}
+		Assert.Contains((int)Key.TargetLaunchCountForRate + "\tint\t0", File.ReadAllText(current));
+
+		// No server: the check fails quietly.
+		string closed;
+		using (VersionServer gone = new VersionServer(""))
+			closed = gone.Url;
+		using (Host host = new Host(Host.Prefs(Key.AppStarts, 39), "WWW_HOST=" + closed))
 			Assert.Contains("InGameNotification local (1000.00, 1000.00, 1000.00)", host.Run("show InGameNotification"));
 	}
 
