@@ -377,16 +377,10 @@ public class Adventurer : MonoBehaviour
 				Raise(enterRiverEnd);
 				break;
 			case "InclineEnd":
-				if( enterInclineEnd != null )
-				{
-					enterInclineEnd(pivot);
-				}
+				Raise(enterInclineEnd, pivot);
 				break;
 			case "BaseEnd":
-				if( enterBaseJumpEnd != null )
-				{
-					enterBaseJumpEnd(pivot);
-				}
+				Raise(enterBaseJumpEnd, pivot);
 				break;
 		}
 	}
@@ -403,10 +397,7 @@ public class Adventurer : MonoBehaviour
 		switch( piece.tag )
 		{
 			case "Start":
-				if( exitInclineStart != null )
-				{
-					exitInclineStart(pivot);
-				}
+				Raise(exitInclineStart, pivot);
 				break;
 			case "RiverStart":
 				Raise(exitRiverStart);
@@ -414,16 +405,10 @@ public class Adventurer : MonoBehaviour
 			case "BaseStart":
 				movementState = MovementState.Parachuting;
 				Debug.Log("Runner is parachuting");
-				if( exitBaseJumpStart != null )
-				{
-					exitBaseJumpStart(pivot);
-				}
+				Raise(exitBaseJumpStart, pivot);
 				break;
 			case "BaseEnd":
-				if( exitBaseJumpEnd != null )
-				{
-					exitBaseJumpEnd(pivot);
-				}
+				Raise(exitBaseJumpEnd, pivot);
 				break;
 		}
 	}
@@ -433,6 +418,14 @@ public class Adventurer : MonoBehaviour
 		if( handler != null )
 		{
 			handler();
+		}
+	}
+	
+	static void Raise(PivotEventHandler handler, Transform pivot)
+	{
+		if( handler != null )
+		{
+			handler(pivot);
 		}
 	}
 	
