@@ -537,9 +537,9 @@ public class Adventurer : MonoBehaviour
 		}
 	}
 	
-	// A breakable obstacle gives way to a Hatchet (jump obstacles: trees) or a Hercules (slide
-	// obstacles: rock arches).
-	bool Break(PlatformPiece piece, bool withHatchet)
+	// A breakable obstacle gives way to a Hatchet or a Hercules, whichever is left; the Hatchet
+	// first for jump obstacles (trees), the Hercules first for slide obstacles (rock arches).
+	bool Break(PlatformPiece piece, bool isTree)
 	{
 		if( piece.BrokenObject == null )
 		{
@@ -547,12 +547,12 @@ public class Adventurer : MonoBehaviour
 		}
 		
 		GameState state = GameState.Instance;
-		if( withHatchet && state.HatchetCount > 0 )
+		if( state.HatchetCount > 0 && (isTree || state.HerculesCount == 0) )
 		{
 			state.HatchetCount--;
 			Debug.Log("Hatchet cut through " + piece.name);
 		}
-		else if( !withHatchet && state.HerculesCount > 0 )
+		else if( state.HerculesCount > 0 )
 		{
 			state.HerculesCount--;
 			state.TotalHerculesUsed++;
