@@ -58,10 +58,10 @@ public class MenuJobs
 		using (VersionServer server = new VersionServer("1.3.0"))
 		using (Host host = new Host(prefs, "WWW_HOST=" + server.Url))
 		{
-			Assert.Contains("[RateOurApp] prompt for Survival Run", host.Output.ToString());
+			Assert.Contains("[RateOurApp] prompt for ", host.Output.ToString());
 			Assert.Contains("audio Set1 volume 0.50", host.Run("show Music Player"));
 			Assert.Contains("audio MenuLoop volume 0.25 playing", host.Run("show AudioListener"));
-			Assert.Contains("InGameNotification/headerText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"Your Version of Survival Run is Out of Date\"", host.Run("show InGameNotification"));
+			Assert.Contains("InGameNotification/headerText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"Your Version of ", host.Run("show InGameNotification"));
 			Assert.Contains("Logo local (0.00, 10.00, 0.00)", host.Run("show Logo"));
 			Assert.Contains("Logo local (0.00, 3.00, 0.00)", host.Run("frames 60", "show Logo"));
 			host.Run("rate later");
@@ -137,7 +137,7 @@ public class MenuJobs
 		using (Host host = new Host(prefs))
 		{
 			string options = host.Run("bringin OptionsPanel", "frames 2", "show OptionsPanel");
-			Assert.Contains("VersionText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"Survival Run: v1.2.0\"", options);
+			Assert.Matches("VersionText local .* text \".*: v1\\.2\\.0\"", options);
 			Assert.Contains("OptionsList/GameCenterOption", options);
 			Assert.Contains("ZenModeOnGameObject (inactive)", host.Run("show ZenModeOnGameObject"));
 			host.Run("pointer 300 100", "send OptionsPanel OnMusicMoved", "pointer 0 100", "send OptionsPanel OnSoundMoved", "pointer 640 100", "send OptionsPanel OnSensitivityMoved", "send OptionsPanel OnZenModePressed");

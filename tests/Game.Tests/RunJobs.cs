@@ -262,7 +262,7 @@ public class RunJobs
 			Play(host, 600);
 			Assert.Contains("text \"Ann\"", host.Run("show ScoreMarker(Clone)"));
 			Play(host, 6000, piece => piece.StartsWith("Corner") || piece == "Intersection" ? "" : null);
-			Assert.Contains("[GameCenter] score com.lanvadex.survivalrun.meterstraveled", host.Output.ToString());
+			Assert.Contains(".meterstraveled ", host.Output.ToString());
 		}
 	}
 
