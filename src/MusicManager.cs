@@ -8,8 +8,6 @@ public class MusicManager : MonoBehaviour
 {
 	private float musicVolume = 1f;
 	
-	public string CurrentSet;
-	
 	public float volume
 	{
 		get { return musicVolume; }
@@ -39,7 +37,6 @@ public class MusicManager : MonoBehaviour
 			{
 				source.volume = musicVolume;
 				source.Play();
-				CurrentSet = setName;
 				return;
 			}
 		}
@@ -48,7 +45,6 @@ public class MusicManager : MonoBehaviour
 		{
 			sources[0].volume = musicVolume;
 			sources[0].Play();
-			CurrentSet = setName;
 		}
 	}
 	
@@ -58,6 +54,5 @@ public class MusicManager : MonoBehaviour
 		{
 			source.Stop();
 		}
-		CurrentSet = null;
 	}
 }
