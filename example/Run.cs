@@ -53,7 +53,7 @@ public static class Run
 		world.BoostPrefab = Prefabs.PowerUpPrefab(PowerUp.Type.Boost);
 		world.GoldenGrubPrefab = Prefabs.PowerUpPrefab(PowerUp.Type.GoldenGrub);
 		world.HighScoreMarkerPrefab = Prefabs.ScoreMarkerPrefab();
-		world.ForestPlatformWaterfallPrefab = Prefabs.Platform("ForestPlatformWaterfall", Type.LedgeLeft, obstacle: true);
+		world.ForestPlatformWaterfallPrefab = Prefabs.Platform("ForestPlatformWaterfall", Type.LedgeRight, obstacle: true);
 		FillPrefabArrays(world);
 
 		Stampede stampede = Layout.StampedeObject("GullyStampede");

@@ -473,14 +473,14 @@ public class Adventurer : MonoBehaviour
 				break;
 			case PlatformPiece.PlatformType.LedgeLeft:
 			case PlatformPiece.PlatformType.InclineLedgeLeft:
-				if( x < 0f )
+				if( x > 0f )
 				{
 					BeginFall();
 				}
 				break;
 			case PlatformPiece.PlatformType.LedgeRight:
 			case PlatformPiece.PlatformType.InclineLedgeRight:
-				if( x > 0f )
+				if( x < 0f )
 				{
 					BeginFall();
 				}

@@ -6,10 +6,10 @@ using Xunit;
 using Key = GameState.SaveKey;
 
 /// <summary>The run's jobs, played through the host: a player who turns at corners, jumps and
-/// slides at obstacles and tilts away from ledges, crocodiles and dividers.</summary>
+/// slides at obstacles, tilts to the coins' side of ledges and away from crocodiles and dividers.</summary>
 public class RunJobs
 {
-	static readonly Regex PieceEntered = new Regex(@"Runner on (\w+)-");
+	static readonly Regex PieceEntered = new Regex(@"Runner on (\w+)[-(]");
 
 	/// <summary>Plays until the run is over or the frames are used; returns all it printed.</summary>
 	static string Play(Host host, int maxFrames, Func<string, string> extra = null, string stopAt = null)
@@ -47,8 +47,8 @@ public class RunJobs
 					else if (piece == "Slide" || piece == "ForcedSlide" || piece == "RiverOverhead" || piece == "JungleWaterfall")
 						command = "swipe down";
 				}
-				wanted = piece == "EdgeLeft" || piece == "InclineLeft" || piece == "RiverCrocLeft" || piece == "ForestPlatformWaterfall" || piece.StartsWith("BaseJumpDouble") || piece == "PatagoniaPillar" ? 1f
-					: piece == "EdgeRight" || piece == "InclineRight" || piece == "RiverCrocRight" ? -1f : 0f;
+				wanted = piece == "EdgeRight" || piece == "InclineRight" || piece == "RiverCrocLeft" || piece == "ForestPlatformWaterfall" || piece.StartsWith("BaseJumpDouble") || piece == "PatagoniaPillar" ? 1f
+					: piece == "EdgeLeft" || piece == "InclineLeft" || piece == "RiverCrocRight" ? -1f : 0f;
 				if (command != null && command.Length > 0)
 					all.Append(host.Run(command));
 			}
