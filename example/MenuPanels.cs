@@ -49,6 +49,12 @@ public static class MenuPanels
 		gameOver.gameObject.AddComponent<AudioSource>();
 		GameOverPanel over = gameOver.gameObject.AddComponent<GameOverPanel>();
 		over.GreenHillGameObject = Blank.Object("GreenHill", gameOver, 0f, -1f, 0f);
+		over.ZennoroGameObject = Blank.Object("ZennoroGameObject", over.GreenHillGameObject.transform);
+		// On tall screens the hill moves up, after the panel's first enable has cached its path.
+		AspectRatioScaler hillScaler = over.GreenHillGameObject.AddComponent<AspectRatioScaler>();
+		hillScaler.forRatioBetween = new Vector2(0.55f, 0.6f);
+		hillScaler.scaleBy = Vector3.one;
+		hillScaler.moveBy = new Vector3(0f, 0.5f, 0f);
 		over.HillPath = HillPath("GameOverHillPath");
 		over.mainMenuPanel = mainMenu;
 		over.MusicMgr = music;

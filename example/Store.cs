@@ -150,9 +150,9 @@ public static class Store
 
 		SherpaPopup sherpa = Blank.With<SherpaPopup>("SherpaPopup", panelTransform);
 		sherpa.Sherpa = Blank.Object("Sherpa", sherpa.transform);
-		sherpa.Sherpa.AddComponent<MeshRenderer>();
+		sherpa.Sherpa.AddComponent<MeshRenderer>().material.color = Color.red;
 		sherpa.SherpaBackground = Blank.Object("SherpaBackground", sherpa.transform);
-		sherpa.SherpaBackground.AddComponent<MeshRenderer>();
+		sherpa.SherpaBackground.AddComponent<MeshRenderer>().material.color = Color.green;
 		Blank.Fill(sherpa);
 		store.SherpaPopup = sherpa;
 		Blank.Fill(store);

@@ -45,9 +45,8 @@ public class AlignAndPositionMeshes : MonoBehaviour {
 		// then set it!
 		rightMeshGameObject.transform.localPosition = secondLocalPosition;
 		
-		// The gap is counted twice here. Example: widths 2 and 3 with a gap of 0.5 give 6, not
-		// 5.5.
-		widthOfCombinedMeshes = leftMesh.bounds.size.x + spaceBetweenMeshes + spaceBetweenMeshes + rightMesh.bounds.size.x;
+		// The gap is counted once. Example: widths 2 and 3 with a gap of 0.5 give 5.5.
+		widthOfCombinedMeshes = leftMesh.bounds.size.x + spaceBetweenMeshes + rightMesh.bounds.size.x;
 		
 		// center of the rect composed of the meshes we just defined the size of above
 		float midpointOfMeshes = leftMeshGameObject.transform.localPosition.x + widthOfCombinedMeshes / 2;

@@ -359,7 +359,14 @@ public class FacebookManager : MonoBehaviour
 		WWW savePlayerInfoRequest = new WWW (SavePlayerInfoUrl + "?d=" + encryptedData);
 		yield return savePlayerInfoRequest;
 		
-		OnPlayerInfoSaved ();
+		if (savePlayerInfoRequest.error != null)
+		{
+			Debug.Log ("Error trying to save player info: " + savePlayerInfoRequest.error);
+		}
+		else
+		{
+			OnPlayerInfoSaved ();
+		}
 	}
 	
 	public void onInboxButtonClicked ()

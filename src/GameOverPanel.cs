@@ -81,7 +81,8 @@ public class GameOverPanel : MonoBehaviour
 		
 		Debug.Log ("GameOverPanel.OnEnable()");
 		bSndGoodJob = false;
-		VoRecapSource = gameObject.AddComponent<AudioSource>();
+		if(VoRecapSource == null)
+			VoRecapSource = gameObject.AddComponent<AudioSource>();
 		long currentScore = gameState.CurrentScore;
 		if(currentScore > gameState.HighestScore)
 		{
@@ -276,8 +277,8 @@ public class GameOverPanel : MonoBehaviour
     
     private void OnMeterMoveUpdate(float t)
     {
-        // Uses the world-space path points because it sets the world position.
-        ZennoroGameObject.transform.position = iTween.PointOnPath(GameOverPanel.PathPoints, t);
+        // Uses the hill's local path points, so the marker stays on the hill wherever it has moved.
+        ZennoroGameObject.transform.localPosition = iTween.PointOnPath(GameOverPanel.LocalPathPoints, t);
         AspectRatioScaler ars = ZennoroGameObject.GetComponent(typeof(AspectRatioScaler)) as AspectRatioScaler;
 		if(ars != null)
 			ars.ApplyModifications();
@@ -334,8 +335,8 @@ public class GameOverPanel : MonoBehaviour
         else
         {
             // Without a high score, the bad voice line plays only when the meter advanced by less
-            // than a tenth of a level.
-            if(finalT - fromT < 0.1f)
+            // than a tenth of a level; each level gained is a whole one.
+            if(levelCounter + finalT - fromT < 0.1f)
             {
                 VoRecapSource.clip = VoRecapBad[Random.Range(0,VoRecapBad.Length)];
                 VoRecapSource.Play();

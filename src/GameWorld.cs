@@ -2494,9 +2494,8 @@ public class GameWorld : MonoBehaviour
 							}
 						}
 						
-						// This can replace an AttachedPowerUp set just above on the same piece;
-						// only the last one is tracked for recycling.
-						if( platformPiece.CanHaveEagleCoin && gameState.IsGearEquipped(StoreItem.Gear.SquirrelSuit) )
+						// Not where a power-up was just placed: a piece tracks one for recycling.
+						if( platformPiece.CanHaveEagleCoin && gameState.IsGearEquipped(StoreItem.Gear.SquirrelSuit) && platformPiece.AttachedPowerUp == null )
 						{
 							Debug.Log("Spawning Eagle Mega Coin");
 							PrefabCache powerUpCache = MegaCoinCache;
@@ -3000,8 +2999,7 @@ public class GameWorld : MonoBehaviour
 						targetSpawnState = CollectibleSpawnState.Jumping;
 						break;
 					case PlatformPiece.PlatformType.SlideAndJump:
-						// Any int % 1 is 0, so this always chooses Jumping.
-						targetSpawnState = UnityEngine.Random.Range(0,2)%1==0 ? CollectibleSpawnState.Jumping : CollectibleSpawnState.Sliding;
+						targetSpawnState = UnityEngine.Random.Range(0,2)%2==0 ? CollectibleSpawnState.Jumping : CollectibleSpawnState.Sliding;
 						break;
 					case PlatformPiece.PlatformType.LedgeLeft:
 						collectibleSideIndex = 1;

@@ -50,13 +50,18 @@ public class RotateTransform : MonoBehaviour
         }
 	}
 
+    void OnEnable()
+    {
+        // Reset on enable so the first delta doesn't include the time before or while disabled.
+        currentTime = Time.realtimeSinceStartup;
+    }
+
 	/// <summary>
 	/// Unity method that gets called every frame.
 	/// </summary>
     void Update()
     {
         // Real time keeps the spin going while Time.timeScale is 0, e.g. on the pause screen.
-        // currentTime starts at 0, so the first frame's delta is the whole time since startup.
         if (useRealTime)
         {
             _deltaTime = Time.realtimeSinceStartup - currentTime;

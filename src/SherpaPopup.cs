@@ -64,7 +64,7 @@ public class SherpaPopup : MonoBehaviour
             return;
 
         //force white material for sherpa, then swap it back
-        Material defaultSherpaMaterial = Sherpa.renderer.material;
+        Material defaultSherpaMaterial = SherpaBackground.renderer.material;
         SherpaBackground.renderer.material = SherpaWhiteMat;
 
         const float ShowScaleRatio = 0.2f;

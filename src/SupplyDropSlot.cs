@@ -416,8 +416,8 @@ public class SupplyDropSlot : MonoBehaviour
 			currentSlotItem.SetActiveRecursively(false);
 		}
 			
-		// The int overload excludes the max, so this picks from 0 to Count - 2.
-		int itemNumber = Random.Range(0, slotItemList.Count - 1);
+		// The int overload excludes the max, so this picks any item.
+		int itemNumber = Random.Range(0, slotItemList.Count);
 		
 		//reroll if doesn't pick a new item
 		if(currentSlotItem == slotItemList[itemNumber])
@@ -428,7 +428,7 @@ public class SupplyDropSlot : MonoBehaviour
 			}
 			else
 			{
-				itemNumber = Random.Range(0, (slotItemList.Count - 2));
+				itemNumber = Random.Range(0, (slotItemList.Count - 1));
 			}
 		}
 				

@@ -205,8 +205,9 @@ public class MenuJobs
 			Assert.Contains("SlidebarHolder (inactive) local (2.54, 0.00, 0.00)", shown);
 			Assert.Contains("HeaderBar local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) pixels (640.00, 113.60)", shown);
 			Assert.Contains("CenteredTitle local (2.00, 0.00, 0.00)", shown);
-			Assert.Contains("PriceTag/CoinIcon local (-2.50, 0.00, 0.00)", shown);
-			Assert.Contains("PriceTag/PriceDigits local (-1.00, 0.00, 0.00)", shown);
+			// Widths 1 and 3 with one gap of 0.5 make 4.5, centred on the tag.
+			Assert.Contains("PriceTag/CoinIcon local (-2.25, 0.00, 0.00)", shown);
+			Assert.Contains("PriceTag/PriceDigits local (-0.75, 0.00, 0.00)", shown);
 			Assert.Contains("AndroidHidden", shown);
 		}
 		using (Host android = new Host(null, "UNITY_PLATFORM=Android"))

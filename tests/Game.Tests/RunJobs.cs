@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -54,6 +55,13 @@ public class RunJobs
 			}
 		}
 		return all.ToString();
+	}
+
+	/// <summary>The world x and y that "show" prints for an object.</summary>
+	static double[] ShownAt(string shown)
+	{
+		Match at = Regex.Match(shown, @"at \(([-0-9.]+), ([-0-9.]+)");
+		return new[] { double.Parse(at.Groups[1].Value, CultureInfo.InvariantCulture), double.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture) };
 	}
 
 	static Host StartRun(string prefs, params string[] environment)
@@ -219,11 +227,17 @@ public class RunJobs
 	public void Job06_GameOverRecapsTheRunRaisesTheLevelAndLeadsOn()
 	{
 		string prefs = Host.Prefs(Key.IsTutorialActive, false, Key.DistanceInCurrentLevel, 500L, Key.HighestScore, 100L, Key.SingleScore0, true);
-		using (Host host = StartRun(prefs, "TWITTER=true"))
+		using (Host host = StartRun(prefs, "TWITTER=true", "SCREEN=640x1136"))
 		{
 			string run = Play(host, 3000, piece => piece.StartsWith("Corner") || piece == "Intersection" ? "" : null);
 			Assert.Contains("[Panel] GameOverPanel", run);
 			string recap = host.Run("frames 120", "show GameOverPanel");
+			// The tall screen moved the hill; the meter's figure stays on it, 30 right of where the
+			// stats put theirs.
+			double[] zennoro = ShownAt(host.Run("show ZennoroGameObject")), grylls = ShownAt(host.Run("bringin StatsPanel", "show GryllsGameObject"));
+			Assert.InRange(zennoro[0] - grylls[0], 29.98, 30.02);
+			Assert.InRange(zennoro[1] - grylls[1], -0.07, -0.03);
+			host.Run("bringin GameOverPanel");
 			Assert.Matches("CurrentDistanceText.*text \"[1-9][0-9]+ m\"", recap);
 			// 500 m banked and the run's metres pass the 501 m of level 1.
 			Assert.Contains("LevelText local (0.00, 0.00, 0.00) scale (1.00, 1.00, 1.00) text \"2\"", recap);

@@ -81,7 +81,10 @@ public class StoreJobs
 			Assert.Contains("SherpaPopup local (0.00, 0.00, -5.00)", shown);
 			Assert.Contains("text \"40\"", Item(shown, "LevelText"));
 			Assert.DoesNotContain("text \"\"", Item(shown, "FactText"));
-			Assert.Contains("text \"41\"", Item(host.Run("frames 60", "show SherpaPopup"), "LevelText"));
+			shown = host.Run("frames 60", "show SherpaPopup");
+			Assert.Contains("text \"41\"", Item(shown, "LevelText"));
+			// The background flashes white and gets its own material back.
+			Assert.Contains("colour RGBA(0.000, 1.000, 0.000", Item(shown, "SherpaBackground"));
 			Assert.Contains("[Flurry] OnSherpaUsed {", host.Output.ToString());
 			Assert.Contains("Total Sherpa Uses=1", host.Output.ToString());
 		}
