@@ -725,8 +725,8 @@ public class GameWorld : MonoBehaviour
 				// Coins that reach the meter are parked far off-screen on layer 10 rather than
 				// recycled again, since OnCollected already recycled them.
 				Transform target = (Transform)((Tween)thisTween).target;
-				float spawn = UnityEngine.Random.Range(MinGrubSpawnDistance, 2000f);
-				target.position = new Vector3(spawn, spawn, -spawn);
+				float offscreen = UnityEngine.Random.Range(1000f, 2000f);
+				target.position = new Vector3(offscreen, offscreen, -offscreen);
 				target.GetChild(0).gameObject.layer = 10;
 				coinsMovingToMeter.Remove(target.gameObject);
 			});
@@ -911,8 +911,8 @@ public class GameWorld : MonoBehaviour
 		hasGeneratedFirstIncline = false;
 		// Grub distance grows with level: 1000 m plus level/75 of 4000 m. Example: level 15 gives
 		// 1000 + 0.2 × 4000 = 1800 m.
-		float magicNumber = (float)gameState.CurrentLevel / ParagliderMaxSpeed;
-		goldenGrubDistance = MinGrubSpawnDistance + magicNumber * 4000f;
+		float levelRatio = (float)gameState.CurrentLevel / GameState.MaxLevel;
+		goldenGrubDistance = MinGrubSpawnDistance + levelRatio * 4000f;
 		
 		for( int i = 0; i < friendScores.Count; i++ )
 		{
@@ -1121,9 +1121,8 @@ public class GameWorld : MonoBehaviour
 				animalsPosition.x = Adventurer.AdventurerTransform.localPosition.x;
 				
 				animalsChaseTimer += Time.deltaTime;
-				// The chase times out after 15 s (the MinSpeed constant is reused as the
-				// duration), and then the animals are hidden.
-				float chaseRatio = animalsChaseTimer / MinSpeed;
+				// The chase times out after 15 s, and then the animals are hidden.
+				float chaseRatio = animalsChaseTimer / 15f;
 				if( chaseRatio >= 1f )
 				{
 					chaseRatio = 1f;
@@ -1236,7 +1235,7 @@ public class GameWorld : MonoBehaviour
 		currentMaxSpeed = 0.0f;
 		// Slows to a stop in about 0.5 s, since currentMaxSpeed is zero and the speed falls at
 		// speed/0.5 per second.
-		acceleration = currentSpeed / AnimalsJumpTime;
+		acceleration = currentSpeed / 0.5f;
 		
 		Vector3 animalsPosition = AnimalsTransform.position;
 		animalsPosition.z -= 10.0f;
@@ -1264,15 +1263,15 @@ public class GameWorld : MonoBehaviour
 	
 	void OnEaten()
 	{
-		Vector3 mousePosition = new Vector3(Adventurer.AdventurerTransform.position.x, 0.0f, 1.5f);
+		Vector3 eatPosition = new Vector3(Adventurer.AdventurerTransform.position.x, 0.0f, 1.5f);
 
 		AnimalsTransform.GetChild(0).GetComponent<Animation>().Stop();
 		
 		TweenConfig animalsEatTweenConfig = new TweenConfig()
-			.position(mousePosition)
+			.position(eatPosition)
 			.setEaseType(EaseType.Linear);
 		
-		Go.to(AnimalsTransform, NormalAcceleration, animalsEatTweenConfig);
+		Go.to(AnimalsTransform, 0.1f, animalsEatTweenConfig);
 	}
 	
 	void OnPlatformBroken(PlatformPiece brokenPlatform)
@@ -1527,8 +1526,8 @@ public class GameWorld : MonoBehaviour
 		}
 		
 		float randomValue = UnityEngine.Random.Range(0f, 1f);
-		// The 0.2 constant is reused here as a 20% chance to play a voice line.
-		if( randomValue < AnimalsJumpDelay )
+		// A 20% chance to play a voice line.
+		if( randomValue < 0.2f )
 		{
 			AudioMgr.Instance.PlayVO(VoBearEscape);
 		}
@@ -1538,8 +1537,8 @@ public class GameWorld : MonoBehaviour
 	{
 		Transform collectibleTransform = collectibleGameObject.transform;
 		
-		Vector3 viewportPoint = mainCamera.WorldToScreenPoint(Adventurer.AdventurerTransform.position);
-		Vector3 targetPoint = GUICamera.ScreenToWorldPoint(viewportPoint);
+		Vector3 screenPoint = mainCamera.WorldToScreenPoint(Adventurer.AdventurerTransform.position);
+		Vector3 targetPoint = GUICamera.ScreenToWorldPoint(screenPoint);
 		targetPoint.z = 1f;
 		
 		collectibleSpawner.Recycle(collectibleGameObject);
@@ -1575,8 +1574,8 @@ public class GameWorld : MonoBehaviour
 	{
 		GameObject collectibleGameObject = (GameObject)parameters;
 		Transform collectibleTransform = collectibleGameObject.transform;
-		float spawn = UnityEngine.Random.Range(MinGrubSpawnDistance, 2000f);
-		collectibleTransform.position = new Vector3(spawn, spawn, -spawn);
+		float offscreen = UnityEngine.Random.Range(1000f, 2000f);
+		collectibleTransform.position = new Vector3(offscreen, offscreen, -offscreen);
 		collectibleTransform.GetChild(0).gameObject.layer = 10;
 		coinsMovingToMeter.Remove( collectibleGameObject );
 	}
@@ -1586,8 +1585,8 @@ public class GameWorld : MonoBehaviour
 		foreach( GameObject collectibleGameObject in coinsMovingToMeter )
 		{
 			Transform collectibleTransform = collectibleGameObject.transform;
-			float spawn = UnityEngine.Random.Range(MinGrubSpawnDistance, 2000f);
-			collectibleTransform.position = new Vector3(spawn, spawn, -spawn);
+			float offscreen = UnityEngine.Random.Range(1000f, 2000f);
+			collectibleTransform.position = new Vector3(offscreen, offscreen, -offscreen);
 			collectibleTransform.GetChild(0).gameObject.layer = 10;
 		}
 		
@@ -1669,8 +1668,7 @@ public class GameWorld : MonoBehaviour
 		// Decays to the new cap in about two seconds.
 		acceleration = (currentSpeed - currentMaxSpeed) * 0.5f;
 		
-		Vector3 paraglideCameraOffset = initialCameraLocalPosition;
-		CameraTransform.localPosition = paraglideCameraOffset;
+		CameraTransform.localPosition = initialCameraLocalPosition;
 	}
 	
 	void OnBoostDisabled()
@@ -1798,7 +1796,7 @@ public class GameWorld : MonoBehaviour
 				// 20/60) × 0.2 ≈ 0.33 s.
 				float speedRatio = (currentSpeed - MinSpeed) / BoostMaxSpeed;
 				float accelerationRatio = 1f - speedRatio;
-				float correctionTime = AnimalsJumpDelay + accelerationRatio * AnimalsJumpDelay;
+				float correctionTime = 0.2f + accelerationRatio * 0.2f;
 				Go.to(CameraOrigin, correctionTime, turnWorldCameraTweenConfig);
 				AnimalsTransform.rotation = Quaternion.Euler(0f, RotationAmounts[rotationIndex], 0f);
 				Go.to(AnimalsTransform, 0.95f * correctionTime, turnWorldAnimalsTweenConfig);
@@ -1871,10 +1869,10 @@ public class GameWorld : MonoBehaviour
 			if( platformPiece.AttachedPowerUp.PowerUpType == PowerUp.Type.GoldenGrub )
 			{
 				wasGoldenGrubSpawned = false;
-				float magicNumber = (float)gameState.CurrentLevel / ParagliderMaxSpeed;
+				float levelRatio = (float)gameState.CurrentLevel / GameState.MaxLevel;
 				// A grub lost unpicked with its platform is due again after 15% of the usual
 				// distance.
-				goldenGrubDistance = distanceTravelled + 0.15f * (MinGrubSpawnDistance + magicNumber * 4000f);
+				goldenGrubDistance = distanceTravelled + 0.15f * (MinGrubSpawnDistance + levelRatio * 4000f);
 			}
 			platformPiece.AttachedPowerUp.Recycle();
 		}
@@ -2338,9 +2336,9 @@ public class GameWorld : MonoBehaviour
 			// the parent's exit lines the two connections up exactly.
 			Vector3 newOffset = newConnectionTransform.position - platformTransform.position;
 			
-			Vector3 basePlatormConnection = basePlatformPiece.ConnectionTransforms[i].position;
+			Vector3 basePlatformConnection = basePlatformPiece.ConnectionTransforms[i].position;
 			
-			platformTransform.position = basePlatormConnection - newOffset;
+			platformTransform.position = basePlatformConnection - newOffset;
 			
 			if( platformPiece.BridgeGameObject != null )
 			{
@@ -2767,17 +2765,17 @@ public class GameWorld : MonoBehaviour
 						}
 						else
 						{
-							int environmentLimit = 3;
+							int obstacleLimit;
 							
 							if( isParagliderActive || GetIsGeneratingMiningCartGully() )
 							{
 								// Limits picks to the two ledges, keeping jump/slide and cave
 								// hazards off the paraglider and mining-cart paths.
-								environmentLimit = 2;
+								obstacleLimit = 2;
 							}
 							else
 							{
-								environmentLimit = 4;
+								obstacleLimit = 4;
 							}
 							
 							if( ledgeCountdown > 0 )
@@ -2794,7 +2792,7 @@ public class GameWorld : MonoBehaviour
 							}
 							else
 							{
-								obstacleIndex = UnityEngine.Random.Range(0, environmentLimit);
+								obstacleIndex = UnityEngine.Random.Range(0, obstacleLimit);
 								if( stageBeingGenerated == Stage.Gully &&
 								    obstacleIndex <= 1 )
 								{
@@ -2972,11 +2970,11 @@ public class GameWorld : MonoBehaviour
 			int collectibleIndex = 0;
 			Transform platformTransform = platformPiece.transform;
 			
-			Vector3 connectionDirection = platformPiece.ConnectionTransforms[0].localPosition;
+			Vector3 startPosition = platformPiece.ConnectionTransforms[0].localPosition;
 			Vector3 endPosition = platformPiece.ConnectionTransforms[1].localPosition;
 			CollectibleSpawnState targetSpawnState = CollectibleSpawnState.Normal;
 			
-			float platformLength = (endPosition - connectionDirection).magnitude;
+			float platformLength = (endPosition - startPosition).magnitude;
 				
 			CoinPatternType coinPatternType = CoinPatternType.Straight;
 			
@@ -3051,11 +3049,11 @@ public class GameWorld : MonoBehaviour
 			switch( collectibleSideIndex )
 			{
 				case 1:
-					connectionDirection.x = -CollectibleSideOffset;
+					startPosition.x = -CollectibleSideOffset;
 					endPosition.x = -CollectibleSideOffset;
 					break;
 				case 2:
-					connectionDirection.x = CollectibleSideOffset;
+					startPosition.x = CollectibleSideOffset;
 					endPosition.x = CollectibleSideOffset;
 					break;
 			}
@@ -3063,7 +3061,7 @@ public class GameWorld : MonoBehaviour
 			if( stageBeingGenerated == Stage.River ||
 			    platformPiece.PieceType == PlatformPiece.PlatformType.Divider )
 			{
-				connectionDirection.x *= 2f;
+				startPosition.x *= 2f;
 				endPosition.x *= 2f;
 			}
 			
@@ -3090,14 +3088,14 @@ public class GameWorld : MonoBehaviour
 			
 			if( stageBeingGenerated != Stage.Basejumping && stageBeingGenerated != Stage.River )
 			{
-				connectionDirection.y += CollectibleBaseHeight;
+				startPosition.y += CollectibleBaseHeight;
 				endPosition.y += CollectibleBaseHeight;
 			}
 			
-			Vector3 newCollectiblePosition = connectionDirection;
-			Vector3 directionNormalized = (endPosition - connectionDirection).normalized;
+			Vector3 newCollectiblePosition = startPosition;
+			Vector3 directionNormalized = (endPosition - startPosition).normalized;
 			
-			float magicForward = connectionDirection.z + 1;
+			float spiralCenterZ = startPosition.z + 1;
 			
 			bool finishedFilling = false;
 			
@@ -3135,11 +3133,11 @@ public class GameWorld : MonoBehaviour
 							{
 								// Do not stop filling collectibles
 								newCollectiblePosition = endPosition;
-								connectionDirection = endPosition;
+								startPosition = endPosition;
 								endPosition = platformPiece.ConnectionTransforms[1].localPosition;
 								endPosition.y = CollectibleBaseHeight;
-								endPosition.z = connectionDirection.z;
-								directionNormalized = (endPosition - connectionDirection).normalized;
+								endPosition.z = startPosition.z;
+								directionNormalized = (endPosition - startPosition).normalized;
 								
 								newCollectiblePosition = newCollectiblePosition + (collectibleRemainingSpace * directionNormalized);
 								collectibleRemainingSpace = CollectibleSpacing;
@@ -3167,22 +3165,22 @@ public class GameWorld : MonoBehaviour
 					switch( targetSpawnState )
 					{
 						case CollectibleSpawnState.Jumping:
-							float platformSpawnDistance = (newCollectiblePosition - connectionDirection).magnitude;
+							float platformSpawnDistance = (newCollectiblePosition - startPosition).magnitude;
 							float jumpRatio = platformSpawnDistance / platformLength;
 							// Parabola 4r(1-r) that peaks at 1 halfway along the piece. Example: r
 							// = 0.25 gives 0.75, so the coin sits at 0.5 + 1.5 = 2.0 m.
-							float animalsJumpRatio = -4f * jumpRatio * jumpRatio + 4f * jumpRatio;
-							if( animalsJumpRatio < 0f )
+							float jumpArc = -4f * jumpRatio * jumpRatio + 4f * jumpRatio;
+							if( jumpArc < 0f )
 							{
 								targetSpawnState = CollectibleSpawnState.Normal;
 							}
 							
 							float maxJumpHeight = 2.0f;
-							newCollectiblePosition.y = CollectibleBaseHeight + animalsJumpRatio * maxJumpHeight;
+							newCollectiblePosition.y = CollectibleBaseHeight + jumpArc * maxJumpHeight;
 							break;
 						
 						case CollectibleSpawnState.Sliding: 
-							float platformSpawnDistanceForSliding = (newCollectiblePosition - connectionDirection).magnitude;
+							float platformSpawnDistanceForSliding = (newCollectiblePosition - startPosition).magnitude;
 							// One full sine cycle spans three platform lengths, carried across
 							// pieces through collectibleSlidingDistance.
 							float slidingCollectibleFactor = (collectibleSlidingDistance + platformSpawnDistanceForSliding) / (3.0f * platformLength);
@@ -3198,7 +3196,7 @@ public class GameWorld : MonoBehaviour
 						
 						case CollectibleSpawnState.BaseJumping:
 							
-							float platformSpawnDistanceForBaseJump = newCollectiblePosition.y - connectionDirection.y;
+							float platformSpawnDistanceForBaseJump = newCollectiblePosition.y - startPosition.y;
 							float totalSinCycles = 1.5f;
 							float collectibleBaseJumpFactor = platformSpawnDistanceForBaseJump / platformLength;
 							
@@ -3218,7 +3216,7 @@ public class GameWorld : MonoBehaviour
 							
 							if( hasVerticalWave )
 							{
-								newCollectiblePosition.z = magicForward + 2.65f * Mathf.Sin(totalSinCycles * 2f * Mathf.PI * collectibleBaseJumpFactor);
+								newCollectiblePosition.z = spiralCenterZ + 2.65f * Mathf.Sin(totalSinCycles * 2f * Mathf.PI * collectibleBaseJumpFactor);
 							}
 							break;
 					}
@@ -3317,7 +3315,7 @@ public class GameWorld : MonoBehaviour
 					childPlatformPiece.AddCachedItem(cachedItem);
 					Transform treesEnvTransform = treesEnvGameObject.transform;
 					treesEnvTransform.parent = childPlatformTransform;
-					float treeOffsetZ = UnityEngine.Random.Range(MinSpeed, 30f);
+					float treeOffsetZ = UnityEngine.Random.Range(15f, 30f);
 					treesEnvTransform.localRotation = Quaternion.identity;
 					treesEnvTransform.localPosition = new Vector3(0f, 0f, treeOffsetZ);
 				}
@@ -3333,7 +3331,7 @@ public class GameWorld : MonoBehaviour
 					giantRockTransform.parent = childPlatformTransform;
 					float giantRockOffsetX = UnityEngine.Random.Range(-2f, 2f);
 					float giantRockOffsetY = UnityEngine.Random.Range(-15f, -5f);
-					float giantRockOffsetZ = UnityEngine.Random.Range(MinSpeed, 20f);
+					float giantRockOffsetZ = UnityEngine.Random.Range(15f, 20f);
 					giantRockTransform.localPosition = new Vector3(giantRockOffsetX, giantRockOffsetY, giantRockOffsetZ);
 					giantRockTransform.localRotation = Quaternion.identity;
 				}
@@ -3880,7 +3878,7 @@ public class GameWorld : MonoBehaviour
 		if( preDeathSpeed > 0f )
 		{
 			currentSpeed = preDeathSpeed;
-			currentMaxSpeed = currentSpeed + NormalAcceleration;
+			currentMaxSpeed = currentSpeed + 0.1f;
 			preDeathSpeed = -100f;
 		}
 		
