@@ -131,7 +131,7 @@ public class GameOverPanel : MonoBehaviour
 		CurrentDistanceText	.	Text =	gameState.CurrentDistance		.	ToString("n0") + " m";
 		
 		string currentLevel = gameState.CurrentLevel.ToString();
-		if(gameState.CurrentLevel == 75)
+		if(gameState.CurrentLevel == GameState.MaxLevel)
 		{
 			currentLevel += " MAX";	
 		}
@@ -156,7 +156,7 @@ public class GameOverPanel : MonoBehaviour
 		gameState.DistanceInCurrentLevel += gameState.CurrentDistance;                       // add the distance we traveled
 		startingLevel = gameState.CurrentLevel;                                             // store the starting level in case we score multiple times this run, less math 
 		levelCounter = 0;
-		for (; gameState.DistanceInCurrentLevel >= distanceToNextLevel && gameState.CurrentLevel < 75; distanceToNextLevel = gameState.CurrentLevel * gameState.CurrentLevel * gameState.CurrentLevel + 500 * gameState.CurrentLevel)
+		for (; gameState.DistanceInCurrentLevel >= distanceToNextLevel && gameState.CurrentLevel < GameState.MaxLevel; distanceToNextLevel = gameState.CurrentLevel * gameState.CurrentLevel * gameState.CurrentLevel + 500 * gameState.CurrentLevel)
 		{
 			gameState.DistanceInCurrentLevel -= distanceToNextLevel;
 			gameState.CurrentLevel++;
@@ -180,11 +180,11 @@ public class GameOverPanel : MonoBehaviour
 			
 			
 			// At the level cap the meter is frozen rather than animated.
-			if(gameState.CurrentLevel == 75)
+			if(gameState.CurrentLevel == GameState.MaxLevel)
 			{
 				ZennoroGameObject.transform.localPosition = new Vector3(-1.745866f,-1.90726f,-0.5f);
 				NextLevelDistanceText.	Text =	"";
-				LevelText			.	Text =	(75).ToString() + " MAX";
+				LevelText			.	Text =	GameState.MaxLevel.ToString() + " MAX";
 				
 			}
 			else
@@ -307,8 +307,7 @@ public class GameOverPanel : MonoBehaviour
                 toT = 1f;
             }
             startingLevel++;
-            string s = startingLevel.ToString();
-			LevelText.Text = s;
+			LevelText.Text = startingLevel.ToString();
             // Same distance formula as in OnEnable, computed for the level now being shown.
             currentGoalDistance = startingLevel * startingLevel * startingLevel + 500 * startingLevel;
             BeginMeterMove();

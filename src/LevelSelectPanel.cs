@@ -115,7 +115,7 @@ public class LevelSelectPanel : MonoBehaviour
 			Time.timeScale = 1f;
 
 			MusicMgr.Play("Set1");
-			((AudioSource)MenuSource).Stop ();
+			MenuSource.Stop ();
 
 			UIPanelManager.instance.BringIn("GameplayPanel");
 			

@@ -307,7 +307,7 @@ public class MainMenuPanel : MonoBehaviour
 			
 			// Any reply other than exactly this string, including extra whitespace, counts as out
 			// of date.
-			if(version_get.text != "1.2.0")
+			if(version_get.text != GameState.CurrentVersion)
 			{
 				AppIsOutDated = true;
 			}

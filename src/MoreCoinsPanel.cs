@@ -161,7 +161,6 @@ public class MoreCoinsPanel : MonoBehaviour
     {
         if( ptr.evt == POINTER_INFO.INPUT_EVENT.TAP )
         {
-            int index = (int)( ( IEZDragDrop )( ptr.targetObj ) ).Data;
             MoreCoinsItem item = ptr.targetObj.gameObject.transform.parent.gameObject.GetComponent<MoreCoinsItem>();
             
             Debug.Log("Found this: " + item.ProductID);

@@ -15,12 +15,12 @@ public class ObjectivesPanel : MonoBehaviour
     	if( ! isInitialized )
     		return;
     	
-        for( int i = 0; i < 32; ++i )
+        for( int i = 0; i < GameState.MaxObjectiveCount; ++i )
         {
             GameObject objectiveListItem = Instantiate( ItemPrefab ) as GameObject;
             ObjectiveItem item = objectiveListItem.GetComponent< ObjectiveItem>();
             
-            GameState.SaveKey key = (GameState.SaveKey)(GameState.SaveKey.SingleScore0 + i);
+            GameState.SaveKey key = GameState.SaveKey.SingleScore0 + i;
             item.TitleText.Text = GameState.Instance.GetObjectiveTitle( key );
             item.DescriptionText.Text = GameState.Instance.GetObjectiveDescription( key );
             

@@ -86,7 +86,7 @@ public class SherpaPopup : MonoBehaviour
                             );
 
         //animation
-        Tween showTween = Go.to(this.Sherpa.transform, animationDuration, showTweenConfig);
+        Go.to(this.Sherpa.transform, animationDuration, showTweenConfig);
 
         displayRandomFact();
 
@@ -119,6 +119,6 @@ public class SherpaPopup : MonoBehaviour
                             );
 
         // With the 0.5 s delay, the level number and sound change about 0.675 s after Show.
-        Tween scaleTween = Go.to(LevelText.transform, 0.175f, scaleTweenConfig);
+        Go.to(LevelText.transform, 0.175f, scaleTweenConfig);
     }
 }

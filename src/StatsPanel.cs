@@ -87,8 +87,8 @@ public class StatsPanel : MonoBehaviour
 
 		string multiplierText = GameState.Instance.CurrentLevel.ToString();
 
-		// Level 75 is treated as the cap here and in the meter below.
-		if (GameState.Instance.CurrentLevel == 75)
+		// The level cap is marked here and fills the meter below.
+		if (GameState.Instance.CurrentLevel == GameState.MaxLevel)
 			multiplierText += " MAX";
 
 		this.MultiplierText.Text = multiplierText;
@@ -106,9 +106,9 @@ public class StatsPanel : MonoBehaviour
         long levelDenom = gameState.CurrentLevel * gameState.CurrentLevel * gameState.CurrentLevel + 500 * gameState.CurrentLevel;
 
         // Fraction of the level covered, used as a 0 to 1 position along the hill path.
-        float normalizedPos = (float)((float)gameState.DistanceInCurrentLevel / (float)levelDenom);
+        float normalizedPos = (float)gameState.DistanceInCurrentLevel / levelDenom;
 
-        if (gameState.CurrentLevel == 75)
+        if (gameState.CurrentLevel == GameState.MaxLevel)
         {
             normalizedPos = 1;
         }
@@ -133,7 +133,7 @@ public class StatsPanel : MonoBehaviour
             scaler.ApplyModifications();
         }
 
-        if (gameState.CurrentLevel == 75)
+        if (gameState.CurrentLevel == GameState.MaxLevel)
         {
             NextLevelDistanceText.Text = string.Empty;
         }

@@ -197,10 +197,10 @@ public class StoreItem : MonoBehaviour
 		if (StoreItem.GearSelected != null)
 		{
 			// Maps a gear save key to its Gear value assuming the gear keys are contiguous and the
-			// first one has underlying value 68, which maps to CoinCounter (1). Reordering
+			// first one, GearCoinCounter, maps to CoinCounter (1). Reordering the gear keys in
 			// GameState.SaveKey breaks this mapping here and in UpdateButtonState.
 			// LastGearSelected is only updated when someone is subscribed to GearSelected.
-			Gear gear = (Gear)(saveKey - 68 + 1);
+			Gear gear = (Gear)(saveKey - GameState.SaveKey.GearCoinCounter + 1);
 			StoreItem.LastGearSelected = gear;
 			StoreItem.GearSelected(gear);
 		}
@@ -416,7 +416,7 @@ public class StoreItem : MonoBehaviour
 				Vector3 pricePosition = PriceText.transform.localPosition;
 				pricePosition.z = 10f;
 				PriceText.transform.localPosition = pricePosition;
-				Gear gear = (Gear)(SaveKey - 68 + 1);
+				Gear gear = (Gear)(SaveKey - GameState.SaveKey.GearCoinCounter + 1);
 				if (GameState.Instance.IsGearEquipped(gear))
 				{
 					UpgradeText.Text = "UNEQUIP";
@@ -477,11 +477,11 @@ public class StoreItem : MonoBehaviour
 			break;
 		}
 		case ItemType.LevelUp:
-			// 75 is the level cap. At level 74, (74+1)/75 = 1.0, so Cost = 1 + 1 = 2; below about
+			// MaxLevel is 75. At level 74, (74+1)/75 = 1.0, so Cost = 1 + 1 = 2; below about
 			// level 37 the rounding gives 0, so Cost = 1. The price is therefore 1 or 2 grubs.
-			if (GameState.Instance.CurrentLevel < 75)
+			if (GameState.Instance.CurrentLevel < GameState.MaxLevel)
 			{
-				float levelProgress = (float)(GameState.Instance.CurrentLevel + 1) / 75f;
+				float levelProgress = (float)(GameState.Instance.CurrentLevel + 1) / GameState.MaxLevel;
 				Cost = 1 + Mathf.RoundToInt(levelProgress * 1f);
 				UpgradeText.Text = "PURCHASE LEVEL";
 				string grubLabel = ((Cost <= 1) ? "GRUB" : "GRUBS");
@@ -501,9 +501,8 @@ public class StoreItem : MonoBehaviour
 			PriceText.Text = Cost + " GRUB";
 			break;
 		}
-		// Unity's overloaded bool check; both bars must exist because ShowCorrectButtons moves
-		// both.
-		if ((bool)SplitBuyBar && (bool)LongBuyBar)
+		// Both bars must exist because ShowCorrectButtons moves both.
+		if (SplitBuyBar && LongBuyBar)
 		{
 			ShowCorrectButtons();
 		}
@@ -525,11 +524,11 @@ public class StoreItem : MonoBehaviour
 		bool _withCoins = true;
 		// Taps between 0.3 and 0.86 in ray-origin x fall in the gap of the split bar while it is
 		// in front (z above -45), so they are ignored.
-		if (ptr.ray.origin.x > 0.3 && ptr.ray.origin.x < 0.86 && (bool)SplitBuyBar && SplitBuyBar.transform.localPosition.z > -45f)
+		if (ptr.ray.origin.x > 0.3 && ptr.ray.origin.x < 0.86 && SplitBuyBar && SplitBuyBar.transform.localPosition.z > -45f)
 		{
 			return;
 		}
-		if (ptr.ray.origin.x > 0.86 && (bool)SplitBuyBar)
+		if (ptr.ray.origin.x > 0.86 && SplitBuyBar)
 		{
 			_withCoins = false;
 		}
@@ -650,7 +649,7 @@ public class StoreItem : MonoBehaviour
 			break;
 		case ItemType.LevelUp:
 			// At the level cap a tap is silently ignored, with no not-enough-grubs event.
-			if (GameState.Instance.CurrentLevel < 75 && GameState.Instance.GrubCount >= Cost)
+			if (GameState.Instance.CurrentLevel < GameState.MaxLevel && GameState.Instance.GrubCount >= Cost)
 			{
 				GameState.Instance.CurrentLevel++;
 				GameState.Instance.GrubCount -= Cost;
@@ -659,7 +658,7 @@ public class StoreItem : MonoBehaviour
 				FireEventItemChanged();
 				FireEventLevelBought();
 			}
-			else if (GameState.Instance.CurrentLevel < 75)
+			else if (GameState.Instance.CurrentLevel < GameState.MaxLevel)
 			{
 				FireEventNotEnoughGrubs();
 			}
