@@ -494,10 +494,8 @@ public class GameState
 	
 	public static int GetCharacterIndex(SaveKey saveKey)
 	{
-		int characterIndex = ((int)saveKey <= (int)SaveKey.Character6) ? ((int)saveKey - (int)SaveKey.Character0) : 
-		7 + ((int)saveKey - 102);
-		
-		return characterIndex;
+		return ((int)saveKey <= (int)SaveKey.Character6) ? ((int)saveKey - (int)SaveKey.Character0) : 
+		7 + ((int)saveKey - (int)SaveKey.Character7);
 	}
 	
 	public int TotalSlides
@@ -976,27 +974,27 @@ public class GameState
 			for(int i = 0; i < notifications.Length; i++)
 				notifications[i] = notifications[i] * 0.996; // account for time rolling back
 			
-			double hoursPlayed = difference.TotalHours;
+			double hoursAway = difference.TotalHours;
 			
 			// Grant a number of prizes depending on how long they were away.
 			// The longer they were away, the better the rewards
-			if (hoursPlayed > notifications[1]) { // 48 hours p/1
+			if (hoursAway > notifications[1]) { // 48 hours p/1
 				Instance.Coins += 500;
 			}
 			
-			if (hoursPlayed > notifications[2]) { // 96 hours
+			if (hoursAway > notifications[2]) { // 96 hours
 				Instance.Coins += 1000;
 			}
 			
-			if (hoursPlayed > notifications[3]) { // 144 hours
+			if (hoursAway > notifications[3]) { // 144 hours
 				Instance.HatchetCount++;
 			}
 			
-			if (hoursPlayed > notifications[4]) { // 216 hours
+			if (hoursAway > notifications[4]) { // 216 hours
 				Instance.ResurrectCount++;
 			}
 						
-			if (hoursPlayed > notifications[5]) { // 288 hours
+			if (hoursAway > notifications[5]) { // 288 hours
 				Instance.GrubCount += 1;
 			}
 			
@@ -1105,13 +1103,13 @@ public class GameState
 		// First range
 		for(int i = 0; i < 23; i++)
 		{
-			objectivesEarned[i] = GetBool((SaveKey)((int)FirstObjectiveIndex + i));
+			objectivesEarned[i] = GetBool((SaveKey)(FirstObjectiveIndex + i));
 		}
 		
 		// Second range
 		for(int i = 23; i < MaxObjectiveCount; i++)
 		{
-			objectivesEarned[i] = GetBool((SaveKey)((int)FirstObjectiveIndex + GetObjectiveOffset(SaveKey.Consumables1) + i));
+			objectivesEarned[i] = GetBool((SaveKey)(FirstObjectiveIndex + GetObjectiveOffset(SaveKey.Consumables1) + i));
 		}
 		
 		InitializeObjective(SaveKey.SingleScore0, 1, "BEAR CUB", "Reach 10,000 points in a single run");
