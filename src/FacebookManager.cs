@@ -137,8 +137,8 @@ public class FacebookManager : MonoBehaviour
 		Camera guiCamera = GameObject.Find (guiCameraName).camera;
 		guiCamera.rect = normalizedGameplayViewportRect;
 		
-		Camera dungeonCamera = Camera.mainCamera;
-		dungeonCamera.rect = normalizedGameplayViewportRect;
+		Camera gameplayCamera = Camera.mainCamera;
+		gameplayCamera.rect = normalizedGameplayViewportRect;
 		
 		friendsCamera.rect = new Rect (0f, 0f, 1f, 1f);
 	}
@@ -233,10 +233,10 @@ public class FacebookManager : MonoBehaviour
 		
 		Hashtable jsonObject = MiniJSON.jsonDecode (json) as Hashtable;
 		IList friends = jsonObject ["friends"] as IList;
-		int numLines = friends.Count;
-		facebookFriendInfo = new FacebookFriendInfo[numLines];
+		int numFriends = friends.Count;
+		facebookFriendInfo = new FacebookFriendInfo[numFriends];
 		
-		for (int i = 0; i < numLines; i ++) {
+		for (int i = 0; i < numFriends; i ++) {
 			Hashtable friend = friends [i] as Hashtable;
 			FacebookFriendInfo info = new FacebookFriendInfo ();
 			info.name = friend ["name"].ToString ();
