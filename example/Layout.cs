@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Objects that carry the layout components (job 19) and the ambient animation (job 20).
+/// Objects that carry the layout components and the ambient animation.
 /// </summary>
 public static class Layout
 {
