@@ -87,7 +87,7 @@ public class StatsPanel : MonoBehaviour
 
 		string multiplierText = GameState.Instance.CurrentLevel.ToString();
 
-		// The level cap is marked here and fills the meter below.
+		// At the level cap the multiplier reads MAX, and the meter below is full.
 		if (GameState.Instance.CurrentLevel == GameState.MaxLevel)
 			multiplierText += " MAX";
 
